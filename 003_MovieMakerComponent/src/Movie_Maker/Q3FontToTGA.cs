@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Diagnostics;
+using MovieMakerComponent;
+
+namespace Movie_Maker
+{
+    /// <summary>
+    /// Makes a console font from a Windows font file by running the configured q3font tool in
+    /// tmpData\console.
+    /// </summary>
+    public class Q3FontToTGA
+    {
+        private string FontPath;
+        private string AppPath;
+        private ConfigManagement c;
+        private InfoBox info = new InfoBox();
+
+        public Q3FontToTGA(string value, string AppPath_)
+        {
+            try
+            {
+                Directory.SetCurrentDirectory(AppPath_ + @"\tmpData\console\");
+
+                FontPath = value;
+                AppPath = AppPath_;
+
+                c = new ConfigManagement(AppPath);
+
+                Console.WriteLine("--------- Entering pk3 Creation -------------");
+
+                Console.WriteLine("Pfad zum Tga: " + FontPath);
+                Console.WriteLine("Apps Pfad: " + AppPath);
+                // The tool is always given courbd.ttf; the copy fails if a leftover file of that
+                // name already exists, and the copy is deleted after the tool exits.
+                File.Copy(@"c:\Windows\Fonts\" + FontPath + ".ttf", @"courbd.ttf");
+
+                Process p = Process.Start(c.getSetting("q3font"), @" -createex -size 30 courbd.ttf");
+                p.WaitForExit();
+                File.Delete(@"courbd.ttf");
+            }
+            catch (Exception e)
+            {
+                info.showError(e.Message, "Error at creating the Console Font");
+            }
+        }
+
+
+
+    }
+}
