@@ -262,15 +262,14 @@ namespace MovieMakerComponent
                     writer.Close();
                 }
                 RECT rc2 = new RECT();
-                // Only codes 0-127 are drawn, filling the top 8 of the 16 rows. The cell height
-                // uses the block width, which is correct only for square targets.
+                // Only codes 0-127 are drawn, filling the top 8 of the 16 rows.
                 for (int i = 0; i < 0x80; i++)
                 {
                     c = (char) i;
                     rc.Left = (i % 0x10) * iBlockWidth;
-                    rc.Top = (i / 0x10) * iBlockWidth;
+                    rc.Top = (i / 0x10) * iBlockHeight;
                     rc.Right = rc.Left + iBlockWidth;
-                    rc.Bottom = rc.Top + iBlockWidth;
+                    rc.Bottom = rc.Top + iBlockHeight;
                     // Option 2 is ETO_OPAQUE; each glyph is painted with the background colour
                     // behind it.
                     ExtTextOut(hdcTmp, rc.Left + 2, rc.Top, 2, ref rc2, Convert.ToString(c), 1, 0);
