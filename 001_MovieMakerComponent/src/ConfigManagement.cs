@@ -71,7 +71,7 @@ namespace MovieMakerComponent
 
         public void setValue(String soft, String value)
         {
-            WriteProfile("Other", soft, value, CfgPath);
+            WriteProfile("Main App", soft, value, CfgPath);
         }
     }
 }
