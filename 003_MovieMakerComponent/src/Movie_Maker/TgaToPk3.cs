@@ -107,7 +107,7 @@ namespace Movie_Maker
             try
             {
                 Directory.SetCurrentDirectory(value);
-                File.Delete(@"gfx\2d\hudchars.tga");
+                File.Delete(value + @"gfx\2d\hudchars.tga");
             }
             catch (Exception ex)
             {
