@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Windows.Forms;
 using Movie_Maker;
 using MovieMakerComponent;
 using Xunit;
@@ -9,7 +10,8 @@ using Xunit;
 /// <summary>
 /// Each job runs on its own app folder laid out as the host program lays it, with the shipped
 /// settings file; 7z and the q3font stand-in are found on PATH. The jobs change the current
-/// directory, so they stay in this one class and do not run at once.
+/// directory, so they stay in this one class and do not run at once. Their error dialogs need a
+/// display (xvfb-run).
 /// </summary>
 public class Pk3JobTests
 {
@@ -38,6 +40,28 @@ public class Pk3JobTests
         }
     }
 
+    /// <summary>
+    /// Runs a job, closes the dialogs it shows and returns the caption of the last, or null.
+    /// </summary>
+    private static string DialogShownBy(Action job)
+    {
+        string caption = null;
+        using (Timer timer = new Timer { Interval = 200 })
+        {
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    caption = f.Text;
+                    f.Close();
+                }
+            };
+            timer.Start();
+            job();
+        }
+        return caption;
+    }
+
     [Fact]
     public void TgaToPk3PacksTheTgaAsHudcharsBesideTheSource()
     {
@@ -61,6 +85,21 @@ public class Pk3JobTests
     }
 
     [Fact]
+    public void TgaToPk3GivesTheTgaBackWhenPackingFails()
+    {
+        string app = NewAppFolder();
+        new ConfigManagement(app).setSetting("7zip", "no-such-archiver");
+        string source = Path.Combine(app, "saved", "hud.tga");
+        Directory.CreateDirectory(Path.GetDirectoryName(source));
+        File.WriteAllText(source, "tga");
+
+        Assert.Equal("Error while compressing the File", DialogShownBy(() => new TgaToPk3(source, app)));
+
+        Assert.Equal("tga", File.ReadAllText(source));
+        Assert.False(File.Exists(Path.Combine(app, "tmpData", "hud", "gfx", "2d", "hudchars.tga")));
+    }
+
+    [Fact]
     public void Q3FontToTgaLeavesTheFontsFolderAndNoCopy()
     {
         string app = NewAppFolder();
@@ -74,6 +113,24 @@ public class Pk3JobTests
 
         Assert.NotEmpty(Directory.GetFiles(Path.Combine(console, "fonts")));
         Assert.False(File.Exists(Path.Combine(console, "courbd.ttf")));
+    }
+
+    [Fact]
+    public void Q3FontToTgaRunsAgainAfterTheToolFailedToStart()
+    {
+        string app = NewAppFolder();
+        string console = Path.Combine(app, "tmpData", "console");
+        string fonts = Path.Combine(console, "c:", "Windows", "Fonts");
+        Directory.CreateDirectory(fonts);
+        File.WriteAllBytes(Path.Combine(fonts, "Test Font.ttf"), new byte[] { 0, 1, 0, 0 });
+        ConfigManagement c = new ConfigManagement(app);
+        c.setSetting("q3font", "no-such-q3font");
+
+        Assert.Equal("Error at creating the Console Font", DialogShownBy(() => new Q3FontToTGA("Test Font", app)));
+        c.setSetting("q3font", "q3font");
+        Assert.Null(DialogShownBy(() => new Q3FontToTGA("Test Font", app)));
+
+        Assert.NotEmpty(Directory.GetFiles(Path.Combine(console, "fonts")));
     }
 
     [Fact]

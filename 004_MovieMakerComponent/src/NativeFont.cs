@@ -16,6 +16,8 @@ namespace MovieMakerComponent
             eOP fdwOutputPrecision, eCP fdwClipPrecision, eOQ fdwQuality,
             ePF fdwPitchAndFamily, string lpszFace
             );
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        private static extern int DeleteObject(int hObject);
         private const int ANSI_CHARSET = 0;
         private enum eCP
         {
@@ -68,6 +70,8 @@ namespace MovieMakerComponent
                 catch (Exception)
                 {
                 }
+                // FromHfont copies the font, so the GDI handle is no longer needed.
+                DeleteObject(hFont);
             }
             return bRet;
         }

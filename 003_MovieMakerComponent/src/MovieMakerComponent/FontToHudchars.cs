@@ -212,6 +212,12 @@ namespace MovieMakerComponent
             if (hFont == 0)
             {
                 this.fRaiseError(new Exception("invalid font"));
+                DeleteDC(hdcTmp);
+                DeleteObject(hBmpTmp);
+                if (hwnd != 0)
+                {
+                    ReleaseDC(hwnd, hdcDest);
+                }
             }
             else
             {
@@ -329,16 +335,19 @@ namespace MovieMakerComponent
                 string file = this.msSavePath;
                 file = file.Replace(".tga", "");
                 file = file.Replace(".pk3", "");
-                FileStream oStream = new FileStream(file + "_MovieMaker.tga", FileMode.Create);
-                BinaryWriter oWriter = new BinaryWriter(oStream);
-                oWriter.Write(th.ToByteArray());
-                oWriter.Write(bytes);
-                oWriter.Close();
+                using (FileStream oStream = new FileStream(file + "_MovieMaker.tga", FileMode.Create))
+                {
+                    BinaryWriter oWriter = new BinaryWriter(oStream);
+                    oWriter.Write(th.ToByteArray());
+                    oWriter.Write(bytes);
+                    oWriter.Close();
+                }
             }
             catch (Exception exception)
             {
                 this.fRaiseError(exception);
             }
+            bmp.Dispose();
         }
 
         private byte[] fGetBmpBytes(Bitmap bmp)

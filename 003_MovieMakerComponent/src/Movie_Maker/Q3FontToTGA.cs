@@ -31,8 +31,8 @@ namespace Movie_Maker
 
                 Console.WriteLine("Pfad zum Tga: " + FontPath);
                 Console.WriteLine("Apps Pfad: " + AppPath);
-                // The tool is always given courbd.ttf; the copy fails if a leftover file of that
-                // name already exists, and the copy is deleted after the tool exits.
+                // The tool is always given courbd.ttf; the copy is deleted after the tool exits,
+                // or when it can't be started.
                 File.Copy(@"c:\Windows\Fonts\" + FontPath + ".ttf", @"courbd.ttf");
 
                 Process p = Process.Start(c.getSetting("q3font"), @" -createex -size 30 courbd.ttf");
@@ -41,6 +41,7 @@ namespace Movie_Maker
             }
             catch (Exception e)
             {
+                File.Delete(@"courbd.ttf");
                 info.showError(e.Message, "Error at creating the Console Font");
             }
         }

@@ -42,9 +42,8 @@ namespace Movie_Maker
 
             FileName = Path.GetFileName(FontPath);
             d.Write2Console("Setting Filename To " + FileName);
-            // FinalPath is the source directory with a trailing separator. Replace also removes
-            // any other copy of the file name found in the path.
-            FinalPath = FontPath.Replace(FileName, "");
+            // FinalPath is the source directory with a trailing separator.
+            FinalPath = FontPath.Substring(0, FontPath.Length - FileName.Length);
             d.Write2Console("FINALPATH= " + FinalPath);
             FileName = FileName.Replace(".tga", "");
             d.Write2Console("Setting FileName To " + FileName);
@@ -98,6 +97,8 @@ namespace Movie_Maker
             }
             catch (Exception ex)
             {
+                // The TGA goes back where it came from, so that CleanUp does not delete it.
+                File.Move(value + @"gfx\2d\hudchars.tga", FontPath);
                 info.showError(ex.Message, "Error while compressing the File");
             }
         }
