@@ -27,7 +27,10 @@ public class Pk3JobTests
         string app = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(Path.Combine(app, "settings"));
         Directory.CreateDirectory(Path.Combine(app, "tmpData", "hud", "gfx", "2d"));
-        Directory.CreateDirectory(Path.Combine(app, "tmpData", "console"));
+        // Under Mono, c:\Windows\Fonts is read relative to the current directory.
+        string fonts = Path.Combine(app, "tmpData", "console", "c:", "Windows", "Fonts");
+        Directory.CreateDirectory(fonts);
+        File.WriteAllBytes(Path.Combine(fonts, "Test Font.ttf"), new byte[] { 0, 1, 0, 0 });
         File.Copy(Path.Combine(Root, "settings", "options.ini"), Path.Combine(app, "settings", "options.ini"));
         return app;
     }
@@ -104,10 +107,6 @@ public class Pk3JobTests
     {
         string app = NewAppFolder();
         string console = Path.Combine(app, "tmpData", "console");
-        // Under Mono, c:\Windows\Fonts is read relative to the current directory.
-        string fonts = Path.Combine(console, "c:", "Windows", "Fonts");
-        Directory.CreateDirectory(fonts);
-        File.WriteAllBytes(Path.Combine(fonts, "Test Font.ttf"), new byte[] { 0, 1, 0, 0 });
 
         new Q3FontToTGA("Test Font", app);
 
@@ -120,9 +119,6 @@ public class Pk3JobTests
     {
         string app = NewAppFolder();
         string console = Path.Combine(app, "tmpData", "console");
-        string fonts = Path.Combine(console, "c:", "Windows", "Fonts");
-        Directory.CreateDirectory(fonts);
-        File.WriteAllBytes(Path.Combine(fonts, "Test Font.ttf"), new byte[] { 0, 1, 0, 0 });
         ConfigManagement c = new ConfigManagement(app);
         c.setSetting("q3font", "no-such-q3font");
 
