@@ -54,9 +54,9 @@ namespace MovieMakerComponent
         public static bool GetFont(string sFontName, int iHeight, ref Font fntDet)
         {
             bool bRet = false;
-            // Width 0 lets GDI pick a width that matches the height. Charset 0 is ANSI_CHARSET. A
-            // positive height asks for cell height, and a negative one asks for character height.
-            int hFont = CreateFont(iHeight, 0, 0, 0, eFW.FW_BOLD, 0, 0, 0, 0, eOP.OUT_DEFAULT_PRECIS,
+            // Width 0 lets GDI pick a width that matches the height. A positive height asks for
+            // cell height, and a negative one asks for character height.
+            int hFont = CreateFont(iHeight, 0, 0, 0, eFW.FW_BOLD, 0, 0, 0, ANSI_CHARSET, eOP.OUT_DEFAULT_PRECIS,
                 eCP.CLIP_DEFAULT_PRECIS, eOQ.ANTIALIASED_QUALITY, ePF.DEFAULT_PITCH, sFontName);
             if (hFont != 0)
             {

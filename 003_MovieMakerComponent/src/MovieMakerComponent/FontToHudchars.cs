@@ -53,7 +53,7 @@ namespace MovieMakerComponent
         }
 
         [DllImport("gdi32.dll", EntryPoint="CreateFontA")]
-        private static extern int CreateFont(int H, int W, int E, int O, int W2, int I, int u, int S, int C, int OP, int CP, int Q, int PAF, string F);
+        private static extern int CreateFont(int nHeight, int nWidth, int nEscapement, int nOrientation, int fnWeight, int fdwItalic, int fdwUnderline, int fdwStrikeOut, int fdwCharSet, int fdwOutputPrecision, int fdwClipPrecision, int fdwQuality, int fdwPitchAndFamily, string lpszFace);
         [DllImport("user32.dll", EntryPoint="DrawTextA")]
         private static extern int DrawText(int hdc, string lpStr, int nCount, ref RECT lpRect, eDTF wFormat);
         private void fDebugPrint(string sMsg)
@@ -206,9 +206,7 @@ namespace MovieMakerComponent
             int hdcTmp = CreateCompatibleDC(hdcDest);
             int hBmpTmp = CreateCompatibleBitmap(hdcDest, size.Width, size.Height);
             SelectObject(hdcTmp, hBmpTmp);
-            // Bold weight (700) and antialiased quality (4); all other parameters are left at
-            // their defaults.
-            int hFont = CreateFont(iBlockHeight, 0, 0, 0, 700, 0, 0, 0, 0, 0, 0, 4, 0, this.msFontName);
+            int hFont = CreateFont(iBlockHeight, 0, 0, 0, FW_BOLD, 0, 0, 0, ANSI_CHARSET, OUT_DEFAULT_PRECIS, CLIP_DEFAULT_PRECIS, ANTIALIASED_QUALITY, DEFAULT_PITCH | FF_DONTCARE, this.msFontName);
             if (hFont == 0)
             {
                 this.fRaiseError(new Exception("invalid font"));
@@ -276,15 +274,14 @@ namespace MovieMakerComponent
                     rc.Top = (i / 0x10) * iBlockHeight;
                     rc.Right = rc.Left + iBlockWidth;
                     rc.Bottom = rc.Top + iBlockHeight;
-                    // Option 2 is ETO_OPAQUE; each glyph is painted with the background colour
-                    // behind it.
-                    ExtTextOut(hdcTmp, rc.Left + 2, rc.Top, 2, ref rc2, Convert.ToString(c), 1, 0);
+                    // ETO_OPAQUE paints each glyph with the background colour behind it.
+                    ExtTextOut(hdcTmp, rc.Left + 2, rc.Top, ETO_OPAQUE, ref rc2, Convert.ToString(c), 1, 0);
                 }
                 SelectObject(hdcTmp, hOldFont);
                 DeleteObject(hFont);
                 // Copies the finished grid to the target before saving, so the hidden helper or
                 // the preview also shows the result.
-                BitBlt(hdcDest, 0, 0, size.Width, size.Height, hdcTmp, 0, 0, 0xcc0020);
+                BitBlt(hdcDest, 0, 0, size.Width, size.Height, hdcTmp, 0, 0, SRCCOPY);
                 if (bSaveToTga)
                 {
                     this.fDebugPrint("fDrawFont() - before fSave()");
@@ -321,7 +318,7 @@ namespace MovieMakerComponent
                 bpp = 0x20,
                 w = (ushort) size.Width,
                 h = (ushort) size.Height,
-                ImageType = 2
+                ImageType = (byte) IMAGETYPE.IMAGETYPE_COLOR
             };
             this.fDebugPrint("fSave() - before byte array");
             Bitmap bmp = System.Drawing.Image.FromHbitmap(new System.IntPtr(hBmp));
