@@ -4,7 +4,6 @@ namespace MovieMakerComponent
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.IO;
-    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
 
@@ -76,13 +75,12 @@ namespace MovieMakerComponent
                 }
                 else if (this.miDebugTime > 0)
                 {
-                    sMsg = sMsg + " " + Convert.ToString((int) (ticks - this.miDebugTime));
+                    sMsg = sMsg + " " + Convert.ToString(ticks - this.miDebugTime);
                 }
                 this.miDebugTime = ticks;
                 if (this.Debug != null)
                 {
-                    DebugEventArgs e = new DebugEventArgs(sMsg + "\r\n");
-                    this.Debug(this, e);
+                    this.Debug(this, new DebugEventArgs(sMsg + "\r\n"));
                 }
             }
         }
@@ -151,7 +149,7 @@ namespace MovieMakerComponent
             this.mPvwColors[1] = this.BackColor;
             this.mTgaColors[0] = Color.White;
             this.mTgaColors[1] = Color.Black;
-            Console.WriteLine("dfasdhsaojdasndaoshdosahdhasdnh    " + ((object) parent));
+            Console.WriteLine("dfasdhsaojdasndaoshdosahdhasdnh    " + parent);
             if (this.DoPopup == 1)
             {
                 parent.Controls.Add(this);
@@ -188,12 +186,9 @@ namespace MovieMakerComponent
             // A 512x512 target gives 32-pixel cells; the font height equals the cell height.
             int iBlockHeight = size.Height / 0x10;
             int iBlockWidth = size.Width / 0x10;
-            char c = '\0';
             int iMaxWidth = 0;
-            byte bWidth = 0;
             this.fDebugPrint("fDrawFont() enter", true);
-            RECT rc;
-            rc = new RECT {
+            RECT rc = new RECT {
                 Right = size.Width,
                 Bottom = size.Height
             };
@@ -240,9 +235,8 @@ namespace MovieMakerComponent
                 // offset used when drawing.
                 for (int i = 0; i <= 0xff; i++)
                 {
-                    c = (char) i;
                     rc = new RECT();
-                    DrawText(hdcTmp, Convert.ToString(c), 1, ref rc, eDTF.DT_NOPREFIX | eDTF.DT_CALCRECT | eDTF.DT_LEFT);
+                    DrawText(hdcTmp, Convert.ToString((char) i), 1, ref rc, eDTF.DT_NOPREFIX | eDTF.DT_CALCRECT | eDTF.DT_LEFT);
                     if (rc.Right > iMaxWidth)
                     {
                         iMaxWidth = rc.Right;
@@ -257,8 +251,7 @@ namespace MovieMakerComponent
                             rc.Right = 0x20;
                         }
                         // Width is stored as one byte, so a measured width above 253 would wrap.
-                        bWidth = (byte) rc.Right;
-                        writer.Write(bWidth);
+                        writer.Write((byte) rc.Right);
                     }
                 }
                 if (bWriteAscii)
@@ -269,13 +262,12 @@ namespace MovieMakerComponent
                 // Only codes 0-127 are drawn, filling the top 8 of the 16 rows.
                 for (int i = 0; i < 0x80; i++)
                 {
-                    c = (char) i;
                     rc.Left = (i % 0x10) * iBlockWidth;
                     rc.Top = (i / 0x10) * iBlockHeight;
                     rc.Right = rc.Left + iBlockWidth;
                     rc.Bottom = rc.Top + iBlockHeight;
                     // ETO_OPAQUE paints each glyph with the background colour behind it.
-                    ExtTextOut(hdcTmp, rc.Left + 2, rc.Top, ETO_OPAQUE, ref rc2, Convert.ToString(c), 1, 0);
+                    ExtTextOut(hdcTmp, rc.Left + 2, rc.Top, ETO_OPAQUE, ref rc2, Convert.ToString((char) i), 1, 0);
                 }
                 SelectObject(hdcTmp, hOldFont);
                 DeleteObject(hFont);
@@ -302,8 +294,7 @@ namespace MovieMakerComponent
         {
             if (this.Error != null)
             {
-                ErrorEventArgs e = new ErrorEventArgs(exc);
-                this.Error(this, e);
+                this.Error(this, new ErrorEventArgs(exc));
             }
         }
 
@@ -313,15 +304,14 @@ namespace MovieMakerComponent
         /// </summary>
         private void fSave(int hBmp, Size size)
         {
-            TGA_Header th;
-            th = new TGA_Header {
+            TGA_Header th = new TGA_Header {
                 bpp = 0x20,
                 w = (ushort) size.Width,
                 h = (ushort) size.Height,
                 ImageType = (byte) IMAGETYPE.IMAGETYPE_COLOR
             };
             this.fDebugPrint("fSave() - before byte array");
-            Bitmap bmp = System.Drawing.Image.FromHbitmap(new System.IntPtr(hBmp));
+            Bitmap bmp = Image.FromHbitmap(new IntPtr(hBmp));
             // Rotate180FlipX is a vertical flip: TGA rows are stored bottom-up by default.
             bmp.RotateFlip(RotateFlipType.Rotate180FlipX);
             try
@@ -349,10 +339,9 @@ namespace MovieMakerComponent
 
         private byte[] fGetBmpBytes(Bitmap bmp)
         {
-            Point pnt = new Point();
             // Format32bppRgb gives 4 bytes per pixel in B,G,R,X order, and fCopyAlpha relies on
             // that layout.
-            BitmapData bmpDat = bmp.LockBits(new Rectangle(pnt, bmp.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
+            BitmapData bmpDat = bmp.LockBits(new Rectangle(Point.Empty, bmp.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
             int arraysize = bmpDat.Stride * bmp.Height;
             byte[] bytes = new byte[arraysize];
             Marshal.Copy(bmpDat.Scan0, bytes, 0, arraysize);
@@ -462,7 +451,7 @@ namespace MovieMakerComponent
             public byte ImageDes;
             public byte[] ToByteArray()
             {
-                byte[] result = new byte[MovieMakerComponent.FontToHudchars.THSize.Size];
+                byte[] result = new byte[THSize.Size];
                 GCHandle h = GCHandle.Alloc(result, GCHandleType.Pinned);
                 // The array is pinned so the struct can be marshalled directly into it; it is
                 // freed before returning.

@@ -87,7 +87,7 @@ namespace Movie_Maker
                 FileName = FileName.Replace(" ", "-");
                 // The archive is built in the current hud directory and then moved next to the
                 // source, replacing any existing one.
-                System.Diagnostics.Process p = System.Diagnostics.Process.Start(c.getSetting("7zip"), " a -tzip \"zzz_" + FileName + ".pk3\" \"gfx\"");
+                Process p = Process.Start(c.getSetting("7zip"), " a -tzip \"zzz_" + FileName + ".pk3\" \"gfx\"");
                 p.WaitForExit();
                 if (File.Exists(FinalPath + "zzz_" + FileName + ".pk3") == true )
                 {
