@@ -39,39 +39,39 @@ namespace MovieMakerComponent
             WriteProfile("Main App", "SoftDir", AppPath, CfgPath);
         }
 
-        public String getSetting(String soft)
+        public String getSetting(String key)
         {
             // A missing key or file returns "Not Found" here, while the other getters return
             // "Standard".
-            ReadProfile("Settings", soft, "Not Found", sb, sb.Capacity, CfgPath);
+            ReadProfile("Settings", key, "Not Found", sb, sb.Capacity, CfgPath);
             return sb.ToString();
         }
 
-        public String getOption(String soft)
+        public String getOption(String key)
         {
-            ReadProfile("Options", soft, "Standard", sb, sb.Capacity, CfgPath);
+            ReadProfile("Options", key, "Standard", sb, sb.Capacity, CfgPath);
             return sb.ToString();
         }
 
-        public String getValue(String soft)
+        public String getValue(String key)
         {
-            ReadProfile("Main App", soft, "Standard", sb, sb.Capacity, CfgPath);
+            ReadProfile("Main App", key, "Standard", sb, sb.Capacity, CfgPath);
             return sb.ToString();
         }
 
-        public void setSetting(String soft, String value)
+        public void setSetting(String key, String value)
         {
-            WriteProfile("Settings", soft, value, CfgPath);
+            WriteProfile("Settings", key, value, CfgPath);
         }
 
-        public void setOption(String soft, String value)
+        public void setOption(String key, String value)
         {
-            WriteProfile("Options", soft, value, CfgPath);
+            WriteProfile("Options", key, value, CfgPath);
         }
 
-        public void setValue(String soft, String value)
+        public void setValue(String key, String value)
         {
-            WriteProfile("Main App", soft, value, CfgPath);
+            WriteProfile("Main App", key, value, CfgPath);
         }
     }
 }

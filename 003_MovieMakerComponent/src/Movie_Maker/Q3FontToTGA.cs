@@ -11,7 +11,7 @@ namespace Movie_Maker
     /// </summary>
     public class Q3FontToTGA
     {
-        private string FontPath;
+        private string FontName;
         private string AppPath;
         private ConfigManagement c;
         private InfoBox info = new InfoBox();
@@ -22,18 +22,18 @@ namespace Movie_Maker
             {
                 Directory.SetCurrentDirectory(AppPath_ + @"\tmpData\console\");
 
-                FontPath = value;
+                FontName = value;
                 AppPath = AppPath_;
 
                 c = new ConfigManagement(AppPath);
 
                 Console.WriteLine("--------- Entering pk3 Creation -------------");
 
-                Console.WriteLine("Pfad zum Tga: " + FontPath);
+                Console.WriteLine("Pfad zum Tga: " + FontName);
                 Console.WriteLine("Apps Pfad: " + AppPath);
                 // The tool is always given courbd.ttf; the copy is deleted after the tool exits,
                 // or when it can't be started.
-                File.Copy(@"c:\Windows\Fonts\" + FontPath + ".ttf", @"courbd.ttf");
+                File.Copy(@"c:\Windows\Fonts\" + FontName + ".ttf", @"courbd.ttf");
 
                 Process p = Process.Start(c.getSetting("q3font"), @" -createex -size 30 courbd.ttf");
                 p.WaitForExit();
