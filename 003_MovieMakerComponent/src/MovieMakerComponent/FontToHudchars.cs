@@ -205,12 +205,6 @@ namespace MovieMakerComponent
             if (hFont == 0)
             {
                 this.fRaiseError(new Exception("invalid font"));
-                DeleteDC(hdcTmp);
-                DeleteObject(hBmpTmp);
-                if (hwnd != 0)
-                {
-                    ReleaseDC(hwnd, hdcDest);
-                }
             }
             else
             {
@@ -279,14 +273,14 @@ namespace MovieMakerComponent
                     this.fDebugPrint("fDrawFont() - before fSave()");
                     this.fSave(hBmpTmp, size);
                 }
-                DeleteDC(hdcTmp);
-                DeleteObject(hBmpTmp);
                 DeleteObject(hBrush);
-                if (hwnd != 0)
-                {
-                    ReleaseDC(hwnd, hdcDest);
-                }
                 this.fDebugPrint("fDrawFont() - leave");
+            }
+            DeleteDC(hdcTmp);
+            DeleteObject(hBmpTmp);
+            if (hwnd != 0)
+            {
+                ReleaseDC(hwnd, hdcDest);
             }
         }
 
